@@ -7,6 +7,7 @@ using Microsoft.Win32;
 
 using SyvonixCommon;
 using SyvonixDAL;
+using AppContext = SyvonixCommon.AppContext;
 
 namespace CompleteSetup
 {
@@ -213,7 +214,7 @@ namespace CompleteSetup
 				// The web folder counts only if the SyvonixVista folder exists under the web root;
 				// otherwise sWWWRoot is emptied and the dump folder is used as the virtual
 				// directory below.
-				sWWWRoot += @"\AskiaVista\";
+				sWWWRoot += @"\SyvonixVista\";
 				if ( !Directory.Exists( sWWWRoot ) )
 				{
 					sWWWRoot = string.Empty;
