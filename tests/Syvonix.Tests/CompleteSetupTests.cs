@@ -136,6 +136,7 @@ namespace Syvonix.Tests
 
 			ICompleteSetup Setup = NewSetup();
 			Setup.Verify();
+			SetFreshInstall( "0", "", "", "" );
 
 			Assert.True( Setup.IsCompleteSetup );
 			Assert.Equal( sWebRoot + "\\SyvonixVista\\", AppSettings.GetInstance()[AppSettings.eKey.VirtualDirectory] );
