@@ -20,13 +20,10 @@ namespace RenteVia
             SyvonixCommon.AppContext.LoadDefaultContext("RenteVia", false);
             MainForm = new SyvonixVistaConfig();
             
-            string sExePath = Application.ExecutablePath;
-
-            string sOption = Environment.CommandLine;
-            // Environment.CommandLine starts with the executable path, so it is removed in its
-            // quoted form first and then unquoted. Otherwise the quote marks would be left behind.
-            sOption = sOption.Replace("\"" + sExePath + "\"", String.Empty);
-            sOption = sOption.Replace(sExePath, String.Empty).Trim();
+            // The first argument is the executable however it was started; the options are the
+            // rest, unquoted and joined again by spaces.
+            string[] arArgs = Environment.GetCommandLineArgs();
+            string sOption = String.Join(" ", arArgs, 1, arArgs.Length - 1).Trim();
 
             if (sOption != String.Empty)
             {

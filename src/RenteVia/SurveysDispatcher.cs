@@ -82,7 +82,11 @@ namespace RenteVia
                 IServer server = GetNextServer();
 
                 // Returning here skips the Execute below, so no assignment from this run is saved.
-                if (server == null) return;
+                if (server == null)
+                {
+                    dr.Close();
+                    return;
+                }
 
                 string strSQL = string.Format("UPDATE [AV_Surveys] SET [ServerId]={0} WHERE [SurveyId]={1}", server.Id, dr["SurveyId"].ToString());
 

@@ -46,6 +46,10 @@ namespace Syvonix.Tests
 			Blank.Password = "pw";
 			Blank.BuildString();
 			Assert.Equal( sHead + "Persist Security Info=False;User ID=sa;", Blank.ConnectionString );
+
+			DatabaseSettings WithEquals = new DatabaseSettings( "", sHead + "User ID=sa;Password=p=w;Persist Security Info=True" );
+			WithEquals.BuildString();
+			Assert.Equal( sHead + "Persist Security Info=True;User ID=sa;Password=p=w;", WithEquals.ConnectionString );
 		}
 		#endregion
 

@@ -50,13 +50,13 @@ namespace RenteVia.Util
             m_strDatabaseSource = cnDB.DataSource;
 
             // Keys are trimmed and uppercased, and the first occurrence wins. Values are not
-            // trimmed. Empty segments, like the ";;" BuildString writes for non-SQL Server
-            // providers, are skipped.
+            // trimmed and run from the first '=' to the ';'. Empty segments, like the ";;"
+            // BuildString writes for non-SQL Server providers, are skipped.
             string[] arPair = base.ConnectionString.Split(new char[]{';'});
             System.Collections.Hashtable arSecurity = new System.Collections.Hashtable();
             foreach (string strPair in arPair)
             {
-                string[] arData = strPair.Split(new char[]{'='});
+                string[] arData = strPair.Split(new char[]{'='}, 2);
                 if (arData[0].Trim() == String.Empty) continue;
                 if (arSecurity.ContainsKey(arData[0].Trim().ToUpper())) continue;
 
@@ -64,8 +64,9 @@ namespace RenteVia.Util
                 else if (arData.Length > 1) arSecurity.Add(arData[0].Trim().ToUpper(), arData[1]);
             }
 
-            // Windows Authentication (for sqlserver)
-            if (arSecurity.ContainsKey(WINDOWS_AUTHENTICATION_KEY.ToUpper()))
+            // Windows Authentication (for sqlserver), unless Integrated Security is false or no.
+            string strIntegrated = arSecurity.ContainsKey(WINDOWS_AUTHENTICATION_KEY.ToUpper()) ? arSecurity[WINDOWS_AUTHENTICATION_KEY.ToUpper()].ToString().Trim().ToUpper() : "FALSE";
+            if (strIntegrated != "FALSE" && strIntegrated != "NO")
             {
                 m_mySecurityMode = eSecurityMode.WindowsAuthentication;
             }
