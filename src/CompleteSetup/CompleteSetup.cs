@@ -117,11 +117,11 @@ namespace CompleteSetup
 			else
 			{
 				bool bUpgradable = ( ApplicationVersion.Major == DatabaseVersion.Major );
-				bool bFile = ( ApplicationVersion.Minor == DatabaseVersion.Minor );
-				bool bInFile = ( ApplicationVersion.Build == DatabaseVersion.Build );
+				bool bMinor = ( ApplicationVersion.Minor == DatabaseVersion.Minor );
+				bool bBuild = ( ApplicationVersion.Build == DatabaseVersion.Build );
 				bool bRevision = ( ApplicationVersion.Revision == DatabaseVersion.Revision );
 
-				m_isDbUpToDate = ( bUpgradable && bFile && bInFile );
+				m_isDbUpToDate = ( bUpgradable && bMinor && bBuild );
 
 				if ( !m_isDbUpToDate )
 				{
