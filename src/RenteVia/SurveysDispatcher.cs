@@ -77,7 +77,7 @@ namespace RenteVia
                 ++currentSurveyCount;
 
                 // Integer percentage, truncated; for example, survey 3 of 8 reports 37.
-                OnProgress(((int)((float)currentSurveyCount / (float)totalSurveyCount * 100)));
+                OnProgress((int)((float)currentSurveyCount / totalSurveyCount * 100));
 
                 IServer server = GetNextServer();
 
